@@ -635,7 +635,7 @@ namespace Block_Smasher
                 Level += 1;
                 speed += 3;
                 Reset();
-                mCurrentScreen = ScreenState.Level2;
+                mCurrentScreen = Level == 3 ? ScreenState.Level3 : ScreenState.Level2;
             }
 
             // This is checked after the level-up, so clearing level 3 sends the game to End
