@@ -69,6 +69,11 @@ namespace Block_Smasher
 
         bool gameStart;
 
+        /// <summary>
+        /// Back as it was last frame, so a held Back counts as one press.
+        /// </summary>
+        ButtonState mLastBack;
+
         enum ScreenState
         {
             Title,
@@ -134,6 +139,10 @@ namespace Block_Smasher
             Score = 0;
             speed = 6;
             Multiplier = 0;
+            gameStart = false;
+            resetBall = false;
+            resetBall2 = false;
+            ballVelocity = Vector2.Zero;
 
         }
         //Resets ball for level
@@ -299,6 +308,7 @@ namespace Block_Smasher
                     UpdateEnd();
                     break;
             }
+            mLastBack = GamePad.GetState(PlayerIndex.One).Buttons.Back;
             base.Update(gameTime);
         }
 
@@ -365,7 +375,7 @@ namespace Block_Smasher
         //Title Screen In control
         private void UpdateTitle()
         {
-            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed)
+            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed && mLastBack == ButtonState.Released)
                 Exit();
 
             {
@@ -385,7 +395,7 @@ namespace Block_Smasher
         //Level 1 In control
         private void UpdateLevel1(GameTime gameTime)
         {
-            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed)
+            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed && mLastBack == ButtonState.Released)
             {
                 mCurrentScreen = ScreenState.Paused;
             }
@@ -396,7 +406,7 @@ namespace Block_Smasher
         //Paused Screen In Control
         private void UpdatePaused()
         {
-            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed)
+            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed && mLastBack == ButtonState.Released)
                 mCurrentScreen = ScreenState.Title;
             {
                 TouchCollection touches = TouchPanel.GetState();
@@ -437,8 +447,13 @@ namespace Block_Smasher
 
         private void UpdateEnd()
         {
-            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed)
+            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed && mLastBack == ButtonState.Released)
+            {
+                Restart();
+                Reset();
+                ResetBall();
                 mCurrentScreen = ScreenState.Title;
+            }
             {
                 TouchCollection touches = TouchPanel.GetState();
                 foreach (TouchLocation tl in touches)
@@ -634,6 +649,8 @@ namespace Block_Smasher
                 // Level is raised before Reset so the new block layout is used.
                 Level += 1;
                 speed += 3;
+                // InitBall runs once a game, so the ball takes the extra speed on each axis here.
+                ballVelocity += new Vector2(Math.Sign(ballVelocity.X), Math.Sign(ballVelocity.Y)) * 3;
                 Reset();
                 mCurrentScreen = Level == 3 ? ScreenState.Level3 : ScreenState.Level2;
             }

@@ -50,6 +50,9 @@ namespace Block_Smasher.Tests
         [DllImport("libSDL2-2.0.so.0")]
         static extern int SDL_SetHint(string name, string value);
 
+        [DllImport("libSDL2-2.0.so.0")]
+        static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
+
         // One process runs many games, which the program never does. Three things make that
         // work here: EGL, since Mesa's GLX crashes when a second game opens its window; libGL
         // kept loaded, since MonoGame keeps the GL functions it found in the first game (SDL
@@ -249,6 +252,8 @@ namespace Block_Smasher.Tests
 
         IEnumerable<object> ClearLevels()
         {
+            // Starts a game and launches the ball.
+            yield return Tap(300, 300);
             yield return Tap(300, 300);
             var layouts = new[] { (2, "Level2", 210, 240), (3, "Level3", 250, 290) };
             foreach (var (level, screen, inner, outer) in layouts)
@@ -263,13 +268,20 @@ namespace Block_Smasher.Tests
                 AssertLayout(Blocks, inner, outer);
                 Set("mBallPos", new Vector2(600, 300));
                 yield return null;
-                // The level's first frame starts the ball again from (350,20).
-                Assert.Equal(new Vector2(362, 20), Get<Vector2>("mBallPos"));
+                // The level's first frame starts the ball again from (350,20), 3 faster than it hit the block.
+                Assert.Equal(new Vector2(365, 20), Get<Vector2>("mBallPos"));
             }
             KeepOneBlock();
             AimAtFirstBlock();
             yield return null;
             Assert.Equal("End", Screen);
+
+            // Replay starts afresh: the ball waits for Start, and levels 2 and 3 re-centre it again.
+            yield return Tap(150, 400);
+            Assert.False(Get<bool>("gameStart"));
+            Assert.Equal(Vector2.Zero, Get<Vector2>("ballVelocity"));
+            Assert.False(Get<bool>("resetBall"));
+            Assert.False(Get<bool>("resetBall2"));
         }
 
         [Fact]
@@ -279,8 +291,12 @@ namespace Block_Smasher.Tests
         {
             yield return Tap(300, 300);
             Set("ballVelocity", new Vector2(12, 12));
-            yield return Back();
+            // Back held down for some frames, as a game pad's can be, pauses and no more.
+            IntPtr pad = (IntPtr)typeof(PhoneInput).GetField("joystick", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(input);
+            SDL_JoystickSetVirtualButton(pad, 4, 1);
+            yield return 4;
             Assert.Equal("Paused", Screen);
+            SDL_JoystickSetVirtualButton(pad, 4, 0);
             Vector2 frozen = Get<Vector2>("mBallPos");
             yield return 3;
             Assert.Equal(frozen, Get<Vector2>("mBallPos"));
@@ -338,8 +354,7 @@ namespace Block_Smasher.Tests
                 Assert.Equal("End", Screen);
                 yield return byButton ? Tap(600, 400) : Back();
                 Assert.Equal("Title", Screen);
-                if (byButton)
-                    Assert.Equal(0, Get<int>("Score"));
+                Assert.Equal(0, Get<int>("Score"));
                 yield return Tap(300, 300);
             }
         }
