@@ -206,8 +206,7 @@ namespace Block_Smasher
                 // 1) * 50, giving 50, 100, up to 400.
                 for (int i = 0; i < mEnemyPosList.Count / 2; i++)
                 {
-                    int a = 50;
-                    mEnemyPosList[i] = new Vector2(120, (i + 1) * a);
+                    mEnemyPosList[i] = new Vector2(120, (i + 1) * 50);
                 }
             }
 
@@ -215,10 +214,9 @@ namespace Block_Smasher
             {
                 if (Level == 1)
                 {
-                    int a = 50;
                     // The second half (indices 8 to 15) uses (i - 7) * 50, so index 8 gives 50 and
                     // index 15 gives 400, lining up row by row with the first column.
-                    mEnemyPosList[i] = new Vector2(160, (i - 7) * a);
+                    mEnemyPosList[i] = new Vector2(160, (i - 7) * 50);
                 }
             }
 
@@ -226,10 +224,9 @@ namespace Block_Smasher
             {
                 for (int i = 0; i < mEnemyPosList.Count / 2; i++)
                 {
-                    int a = 50;
                     // Each later level moves both columns further right (x 210/240, then 250/290),
                     // closer to the paddle side.
-                    mEnemyPosList[i] = new Vector2(210, (i + 1) * a);
+                    mEnemyPosList[i] = new Vector2(210, (i + 1) * 50);
                 }
             }
 
@@ -237,8 +234,7 @@ namespace Block_Smasher
             {
                 if (Level == 2)
                 {
-                    int a = 50;
-                    mEnemyPosList[i] = new Vector2(240, (i - 7) * a);
+                    mEnemyPosList[i] = new Vector2(240, (i - 7) * 50);
                 }
             }
 
@@ -246,8 +242,7 @@ namespace Block_Smasher
             {
                 for (int i = 0; i < mEnemyPosList.Count / 2; i++)
                 {
-                    int a = 50;
-                    mEnemyPosList[i] = new Vector2(250, (i + 1) * a);
+                    mEnemyPosList[i] = new Vector2(250, (i + 1) * 50);
                 }
             }
 
@@ -255,8 +250,7 @@ namespace Block_Smasher
             {
                 if (Level == 3)
                 {
-                    int a = 50;
-                    mEnemyPosList[i] = new Vector2(290, (i - 7) * a);
+                    mEnemyPosList[i] = new Vector2(290, (i - 7) * 50);
                 }
             }
 
