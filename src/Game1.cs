@@ -588,8 +588,8 @@ namespace Block_Smasher
             {
                 // Hit boxes are built from the positions as they are now, so the blocks must be
                 // placed before the first collision check.
-                Rectangle mBlockRec = new Rectangle((int)mEnemyPosList[i].X, (int)mEnemyPosList[i].Y, mEnemyList[i].Width, mEnemyList[i].Height);
-                mBlockRecList.Add(mBlockRec);
+                Rectangle blockRec = new Rectangle((int)mEnemyPosList[i].X, (int)mEnemyPosList[i].Y, mEnemyList[i].Width, mEnemyList[i].Height);
+                mBlockRecList.Add(blockRec);
             }
 
             // The top and bottom walls have a 20 px margin. Hitting one flips only the vertical
